@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine.SceneManagement;
 
 [System.Serializable]
-public class QuestionLevel5
+public class QuestionLevel3
 {
     public string prompt;
     public string choice1;

@@ -14,7 +14,7 @@ public class BikeController : MonoBehaviour
 
     [Header("Forward Speed")]
     public float baseSpeed = 10f;
-    public float boostPerStreak = 1f;
+    public float boostPerStreak = 0.5f;
 
     /// <summary>
     /// Units per second along +z.

@@ -97,11 +97,9 @@ public class GameTests
         Play.Open(level);
         Engine.Frame();
         List<dynamic> firstOrder = Play.Questions();
+        // Wrong answers keep the bike at its base speed, so no set is queued beyond the last.
         for (int set = 0; set < 20; set++)
-        {
-            Play.RunUntil(() => Play.Cubes().Count == 3);
-            Play.RunUntil(() => Play.Cubes().Count == 0);
-        }
+            Play.Answer(false);
         Play.RunUntil(() => Play.Cubes().Count == 3);
         Engine.Run(0.5f);
 

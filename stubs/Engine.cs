@@ -76,7 +76,8 @@ namespace UnityStandIn
         /// </summary>
         public static void Run(float seconds)
         {
-            for (int i = 0; i < Math.Round(seconds / FrameTime); i++)
+            int frames = (int)Math.Round(seconds / FrameTime);
+            for (int i = 0; i < frames; i++)
                 Frame();
         }
 
@@ -181,7 +182,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         R = 114
     }
 

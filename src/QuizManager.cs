@@ -273,11 +273,13 @@ public class QuizManager : MonoBehaviour
         {
             newQuestions[i] = allQuestions[i];
 
-            // An audio clip already on the same index of the existing array takes precedence over
-            // the Q field.
-            if (questions != null && i < questions.Length && questions[i].audio != null)
+            // An audio clip already on the same question of the existing array, which an earlier
+            // setup may have shuffled, or else on the same index, takes precedence over the Q field.
+            int slot = questions == null ? -1 : System.Array.FindIndex(questions, q => q != null && q.choice1 == allQuestions[i].choice1 && q.choice2 == allQuestions[i].choice2 && q.choice3 == allQuestions[i].choice3 && q.correctIndex == allQuestions[i].correctIndex);
+            if (slot < 0) slot = i;
+            if (questions != null && slot < questions.Length && questions[slot].audio != null)
             {
-                newQuestions[i].audio = questions[i].audio;
+                newQuestions[i].audio = questions[slot].audio;
             }
         }
 
@@ -371,8 +373,8 @@ public class QuizManager : MonoBehaviour
         yield return new WaitForSecondsRealtime(feedbackDuration);
 
         // This spawn advances lastSpawnZ by distanceBetweenSets, just like the distance-triggered
-        // spawn.
-        SpawnNextSet();
+        // spawn. A set that spawn has already queued is the next set.
+        if (activeCubes.Count == 0 && !isWaitingForNext) SpawnNextSet();
         isAnswering = false;
     }
 

@@ -196,9 +196,13 @@ public class QuizManager4 : MonoBehaviour
         for (int i = 0; i < hardcodedQuestions.Length; i++)
         {
             shuffled[i] = hardcodedQuestions[i];
-            if (questions != null && i < questions.Length && questions[i].audio != null)
+            // An earlier setup may have shuffled the array, so the slot holding the same question
+            // wins over the slot with the same index.
+            int slot = questions == null ? -1 : System.Array.FindIndex(questions, q => q != null && q.choice1 == hardcodedQuestions[i].choice1 && q.choice2 == hardcodedQuestions[i].choice2 && q.choice3 == hardcodedQuestions[i].choice3 && q.correctIndex == hardcodedQuestions[i].correctIndex);
+            if (slot < 0) slot = i;
+            if (questions != null && slot < questions.Length && questions[slot].audio != null)
             {
-                shuffled[i].audio = questions[i].audio;
+                shuffled[i].audio = questions[slot].audio;
             }
         }
         questions = shuffled;
@@ -290,7 +294,8 @@ public class QuizManager4 : MonoBehaviour
         // Realtime wait, so the feedback still finishes if the game is paused in the meantime.
         yield return new WaitForSecondsRealtime(feedbackDuration);
 
-        SpawnNextSet();
+        // A set queued once the rider got 10 beyond the last one is the next set.
+        if (activeCubes.Count == 0 && !isWaitingForNext) SpawnNextSet();
         isAnswering = false;
     }
 
@@ -443,7 +448,7 @@ public class QuizManager4 : MonoBehaviour
     public void ReplayCurrentQuestionAudio()
     {
         if (isUIBlocking) return;
-        if (currentQuestion != null)
+        if (currentQuestion != null && audioSource != null)
         {
             audioSource.Stop();
             audioSource.clip = currentQuestion.audio;

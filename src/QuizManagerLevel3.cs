@@ -187,10 +187,13 @@ public class QuizManagerLevel3 : MonoBehaviour
         {
             updatedQuestions[i] = presetQuestions[i];
             // Audio clips assigned in the inspector override the Q fields, but only for slots that
-            // already hold a clip.
-            if (questions != null && i < questions.Length && questions[i].audio != null)
+            // already hold a clip. An earlier setup may have shuffled the array, so the slot holding
+            // the same question wins over the slot with the same index.
+            int slot = questions == null ? -1 : System.Array.FindIndex(questions, q => q != null && q.choice1 == presetQuestions[i].choice1 && q.choice2 == presetQuestions[i].choice2 && q.choice3 == presetQuestions[i].choice3 && q.correctIndex == presetQuestions[i].correctIndex);
+            if (slot < 0) slot = i;
+            if (questions != null && slot < questions.Length && questions[slot].audio != null)
             {
-                updatedQuestions[i].audio = questions[i].audio;
+                updatedQuestions[i].audio = questions[slot].audio;
             }
         }
 
@@ -278,7 +281,8 @@ public class QuizManagerLevel3 : MonoBehaviour
         UpdateUI();
         // Real time is used here, so the feedback delay keeps running while the game is paused.
         yield return new WaitForSecondsRealtime(feedbackDuration);
-        SpawnNextSet();
+        // A set queued once the rider got 10 beyond the last one is the next set.
+        if (activeCubes.Count == 0 && !isWaitingForNext) SpawnNextSet();
         isAnswering = false;
     }
 
@@ -424,7 +428,7 @@ public class QuizManagerLevel3 : MonoBehaviour
     {
         // Replay is ignored while a pause or confirmation overlay is showing.
         if (isUIBlocking) return;
-        if (currentQuestion != null)
+        if (currentQuestion != null && audioSource != null)
         {
             audioSource.Stop();
             audioSource.clip = currentQuestion.audio;

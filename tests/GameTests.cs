@@ -131,6 +131,17 @@ public class GameTests
     }
 
     [Theory, MemberData(nameof(Levels))]
+    public void AFastBikeScoresEverySetOnce_NoneIsLeftBehind(string level)
+    {
+        Play.Open(level);
+        // From a streak of about 9 the bike gets 10 beyond the last set before the feedback ends.
+        for (int set = 0; set < 14; set++)
+            Play.Answer(true);
+        // Answer waits for exactly three cubes and then for none, so a set left behind fails it.
+        Assert.Equal("70", Play.Text("Score").text);
+    }
+
+    [Theory, MemberData(nameof(Levels))]
     public void BackPauses_NoCountsDownAndResumes_YesLeaves(string level)
     {
         Play.Open(level);
@@ -233,6 +244,18 @@ public class GameTests
         Play.Press("Back");
         Play.Press("Yes");
         Assert.Contains(LoadedLevelSelect, Play.Log.ToString());
+    }
+
+    [Theory, MemberData(nameof(Levels))]
+    public void SetupQuestionData_RunAgainOnTheShuffledArray_KeepsEachQuestionsClip(string level)
+    {
+        Play.Open(level);
+        Engine.Frame();
+        Func<List<string>> pairs = () => Play.Questions().Select(q => $"{q.choice1}{q.choice2}{q.choice3} {q.audio.name}").OrderBy(p => p).ToList();
+        List<string> before = pairs();
+        MonoBehaviour quiz = Play.Find("QuizManager").GetComponent<MonoBehaviour>();
+        quiz.GetType().GetMethod("SetupQuestionData").Invoke(quiz, null);
+        Assert.Equal(before, pairs());
     }
 
     [Theory, MemberData(nameof(Levels))]

@@ -192,20 +192,20 @@ public class QuizManager4 : MonoBehaviour
             new QuestionLevel4 { prompt = "Which is the correct spelling of the word ....?", choice1 = "PUP", choice2 = "POP", choice3 = "PIP", correctIndex = 1, audio = Q19 }
         };
 
-        QuestionLevel4[] shuffled = new QuestionLevel4[hardcodedQuestions.Length];
+        QuestionLevel4[] newQuestions = new QuestionLevel4[hardcodedQuestions.Length];
         for (int i = 0; i < hardcodedQuestions.Length; i++)
         {
-            shuffled[i] = hardcodedQuestions[i];
+            newQuestions[i] = hardcodedQuestions[i];
             // An earlier setup may have shuffled the array, so the slot holding the same question
             // wins over the slot with the same index.
             int slot = questions == null ? -1 : System.Array.FindIndex(questions, q => q != null && q.choice1 == hardcodedQuestions[i].choice1 && q.choice2 == hardcodedQuestions[i].choice2 && q.choice3 == hardcodedQuestions[i].choice3 && q.correctIndex == hardcodedQuestions[i].correctIndex);
             if (slot < 0) slot = i;
             if (questions != null && slot < questions.Length && questions[slot].audio != null)
             {
-                shuffled[i].audio = questions[slot].audio;
+                newQuestions[i].audio = questions[slot].audio;
             }
         }
-        questions = shuffled;
+        questions = newQuestions;
 
         ShuffleQuestions();
         Debug.Log("Quiz Data Populated Successfully!");
